@@ -65,9 +65,11 @@ public class LauncherTests {
     Assert.True(scene.gameStartButton.activeSelf);
   }
 
-  [Fact]
-  public void MissingUpdateShowsTheErrorAndKeepsTheStartButtonHidden(){
-    var scene = Run(Scene(null));
+  [Theory]
+  [InlineData(null)]
+  [InlineData("not a zip")]
+  public void MissingOrBrokenUpdateShowsTheErrorAndKeepsTheStartButtonHidden(string update){
+    var scene = Run(Scene(update == null ? null : System.Text.Encoding.UTF8.GetBytes(update)));
     Assert.Equal("エラーが発生しました", scene.title.text);
     Assert.False(scene.loading.activeSelf || scene.gameStartButton.activeSelf);
   }

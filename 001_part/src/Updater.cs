@@ -57,6 +57,12 @@ public class Updater : MonoBehaviour {
       gage.GetComponent<Slider>().value = (ZipUtil.progress * 100);
       yield return null;
     }
+
+    if(ZipUtil.error != null){
+      title.text = "エラーが発生しました";
+      loading.SetActive(false);
+      yield break;
+    }
     gage.GetComponent<Slider>().value = 100;
     loading.SetActive(false);
     gage.SetActive(false);

@@ -12,10 +12,16 @@ public class ZipUtil
     /// </summary>
     public static float progress;
 
+    /// <summary>
+    /// The failure of the last extraction, set before progress is forced to 1; null when none.
+    /// </summary>
+    public static Exception error;
+
     public static void ExtractFile(string zipToUnpack, string unpackDirectory)
     {
         try
         {
+            error = null;
             progress = 0f;
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += delegate(object o, DoWorkEventArgs e)
@@ -50,7 +56,8 @@ public class ZipUtil
                 catch (Exception exception)
                 {
                     // Forcing progress to 1 on failure lets a caller polling for completion stop
-                    // waiting; errors are only logged, not rethrown.
+                    // waiting; the error is logged and kept in error, not rethrown.
+                    error = exception;
                     progress = 1f;
                     Debug.Log(exception);
                 }
@@ -59,6 +66,7 @@ public class ZipUtil
         }
         catch (Exception exception)
         {
+            error = exception;
             progress = 1f;
             Debug.Log(exception);
         }
