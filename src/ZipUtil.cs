@@ -49,7 +49,7 @@ public class ZipUtil
                             // Skipped entries still count, so progress reaches 1 once every entry
                             // has been visited.
                             extractedfiles++;
-                            progress = (float)extractedfiles / (float)zip.Count;
+                            progress = (float)extractedfiles / zip.Count;
                         }
                     }
                 }
