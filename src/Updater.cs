@@ -14,7 +14,7 @@ public class Updater : MonoBehaviour {
 
   private float angle = 0;
 
-  const string downLoadPath = "http://download.example/updates/pnr/pnr.zip";
+  const string downloadUrl = "http://download.example/updates/pnr/pnr.zip";
   const string downloadedPath = "/../patnetresort.zip";
 
   public void StartGame(){
@@ -34,7 +34,7 @@ public class Updater : MonoBehaviour {
 
   IEnumerator UpdateChecker(){
     UnityEngine.Debug.Log("Start!");
-    var www = new WWW(downLoadPath);
+    var www = new WWW(downloadUrl);
     title.text = "ダウンロード中...";
 
     while(!www.isDone){
